@@ -50,7 +50,6 @@ namespace EVTARIX.ZTool {
         public FormLog(string name, string title, Form mdiParent) : this() {
             this.Name = name;
             this.Text = title;
-            base.Dock = DockStyle.Fill;
             this.MdiParent = mdiParent;
             this.UpdateDefaultLogFont();
             // Show raises Load, which turns logging on and replaces the text with the start-time

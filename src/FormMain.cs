@@ -776,6 +776,7 @@ public class DeviceVersionInfo
 					foreach (MenuItem mi in MENU_WINDOW.MenuItems) {
 						if (mi != null && mi.Text.Equals(ZPortToTitle((ZPort)zportColl[key]))) {
 							MENU_WINDOW.MenuItems.Remove(mi);
+							break;
 						}
 					}
 					logManager.Remove(key);

@@ -647,9 +647,9 @@ namespace EVTARIX.ZTool
                 // The handshake text must match exactly. Any other value leaves both flags false.
                 // For a serial port cps must not be null, since its fields are read directly.
                 if (cps.handshake.Equals("RTS/CTS"))
-                    dsr = true;
-                if (cps.handshake.Equals("DSR/DTR"))
                     rts = true;
+                if (cps.handshake.Equals("DSR/DTR"))
+                    dsr = true;
 
                 return new PortSettings(sysCom, true,
                                         this.StringToDataBits(cps.dataBits),
@@ -699,7 +699,8 @@ namespace EVTARIX.ZTool
         private void UpdateComList()
         {
             bool isPresent;
-            foreach (ListViewItem lvItem in listViewSerialDevs.Items)
+            // A copy is walked, since removing from the live collection skips the next row.
+            foreach (ListViewItem lvItem in new System.Collections.ArrayList(listViewSerialDevs.Items))
             {
                 isPresent = false;
                 foreach (string sysCom in systemComPorts)
@@ -857,6 +858,47 @@ namespace EVTARIX.ZTool
 
             appregKey.SetValue("Editor", this.EditorTB.Text);
             appregKey.SetValue("TestScripts", temp);
+            appregKey.Close();
+        }
+
+        private void SaveComs()
+        {
+            // One '*'-separated string per row in the field order GetComs reads: name, alias,
+            // status, then the five ComPortSettings fields.
+            string[] temp = new string[listViewSerialDevs.Items.Count];
+            for (int i = 0; i < listViewSerialDevs.Items.Count; i++)
+            {
+                ListViewItem lvi = listViewSerialDevs.Items[i];
+                FormSerialInfo.ComPortSettings cps = lvi.Tag as FormSerialInfo.ComPortSettings;
+                if (cps == null)
+                    cps = new FormSerialInfo.ComPortSettings();
+                temp[i] = string.Join("*", new string[] { lvi.SubItems[CONN_NAME_INDEX].Text,
+                                                          lvi.SubItems[ALIAS_NAME_INDEX].Text,
+                                                          lvi.SubItems[CONN_STATE_INDEX].Text,
+                                                          cps.dataBits, cps.rate, cps.parity,
+                                                          cps.handshake, cps.stopBits });
+            }
+
+            RegistryKey appregKey = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\CalteZa\" +
+                        REG_FOLDER_NAME + @"\" + Application.ProductName + @"\Settings");
+            appregKey.SetValue("ComAutoScan", checkBoxComAutoScan.Checked.ToString());
+            appregKey.SetValue("ComsInfo", temp);
+            appregKey.Close();
+        }
+
+        private void SaveSockets()
+        {
+            string[] temp = new string[listViewSocketDevs.Items.Count];
+            for (int i = 0; i < listViewSocketDevs.Items.Count; i++)
+            {
+                temp[i] = listViewSocketDevs.Items[i].SubItems[CONN_NAME_INDEX].Text + "*" +
+                          listViewSocketDevs.Items[i].SubItems[ALIAS_NAME_INDEX].Text;
+            }
+
+            RegistryKey appregKey = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\CalteZa\" +
+                        REG_FOLDER_NAME + @"\" + Application.ProductName + @"\Settings");
+            appregKey.SetValue("SocketAutoScan", checkBoxSocketAutoScan.Checked.ToString());
+            appregKey.SetValue("SocketsInfo", temp);
             appregKey.Close();
         }
 

@@ -1,10 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Windows.Forms;
-using EVTARIX.DeviceProjects;
-using EVTARIX.DeviceProjects.Properties;
-using EVTARIX.MemoryModels;
-using EVTARIX.Toolbox.Properties;
-using EVTARIX.XmlHelper;
 
 namespace EVTARIX.Toolbox
 {
