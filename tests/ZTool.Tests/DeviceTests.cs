@@ -2,9 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
+using System.Drawing.Design;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using System.Windows.Forms.Design;
 using System.Xml;
 using DeviceStandIn;
 using EVTARIX.ZTool;
@@ -401,6 +403,44 @@ namespace ZTool.Tests
             device1.Stop();
             device2.Stop();
             main.Hide();
+        }
+        [Flags]
+        public enum Groups : ushort { None = 0, Sys = 1, Util = 2, Af = 4 }
+
+        public class FlagsMessage
+        {
+            public Groups Enabled;
+        }
+
+        private class EditorService : IServiceProvider, IWindowsFormsEditorService
+        {
+            public object GetService(Type serviceType) { return this; }
+            public void CloseDropDown() { }
+            public DialogResult ShowDialog(Form dialog) { return DialogResult.Cancel; }
+
+            public void DropDownControl(Control control)
+            {
+                CheckedListBox list = (CheckedListBox)control;
+                Assert.Equal(new object[] { Groups.Sys, Groups.Util, Groups.Af }, list.Items.Cast<object>());
+                Assert.Equal(new object[] { Groups.Sys }, list.CheckedItems.Cast<object>());
+                list.SetItemChecked(1, true);
+                list.SetItemChecked(2, true);
+            }
+        }
+
+        [Fact]
+        public void FlagsFieldsAreEditedAsACheckedList()
+        {
+            CustomClass cc = new CustomClass(new FlagsMessage(), new XmlDocument().ChildNodes, new XmlDocument().ChildNodes);
+            PropertyDescriptor enabled = Property(cc, "Enabled");
+            UITypeEditor editor = (UITypeEditor)enabled.GetEditor(typeof(UITypeEditor));
+            Assert.IsType<FlagEnumUIEditor>(editor);
+            Assert.Equal(UITypeEditorEditStyle.DropDown, editor.GetEditStyle(null));
+
+            object value = editor.EditValue(null, new EditorService(), Groups.Sys);
+            enabled.SetValue(cc, value);
+
+            Assert.Equal(Groups.Sys | Groups.Util | Groups.Af, ((FlagsMessage)cc.MessageObject).Enabled);
         }
     }
 }

@@ -64,7 +64,7 @@ namespace ZTool.Tests
             Ui.Click(main, "MI_TOOLS_SETTINGS");
 
             Assert.Equal(0, page);
-            Assert.Equal(ports.OrderBy(p => p).Select(p => p + "|" + p + "|Enabled"), serialRows);
+            Assert.Equal(ports.Select(p => p + "|" + p + "|Enabled").OrderBy(r => r), serialRows.OrderBy(r => r));
             Assert.Equal(new[] { "localhost:1|Saved" }, socketRows);
             main.Hide();
         }

@@ -28,7 +28,7 @@ namespace EVTARIX.ZPortLib
 
         private PortSettings settings;
         private IDisposable connection;
-        private Stream stream;
+        private volatile Stream stream;
         private bool isOpen;
         private TraceEventHandler onTrace;
         private ErrorEventHandler onError;
@@ -93,6 +93,7 @@ namespace EVTARIX.ZPortLib
                 lock (this)
                 {
                     stream.Write(frame, 0, frame.Length);
+                    stream.Flush();
                 }
             }
             catch (Exception ex)
@@ -165,9 +166,21 @@ namespace EVTARIX.ZPortLib
                                                    (int)settings.DataBits, (StopBits)settings.StopBits);
                     sp.Handshake = settings.Rts ? Handshake.RequestToSend : Handshake.None;
                     sp.DtrEnable = settings.Dsr;
-                    connection = sp;
-                    sp.Open();
-                    stream = sp.BaseStream;
+                    sp.ReadTimeout = 100;
+                    try
+                    {
+                        sp.Open();
+                        connection = sp;
+                        stream = sp.BaseStream;
+                    }
+                    catch (IOException)
+                    {
+                        // Mono's SerialPort sets the modem lines on open, which a pseudo-terminal
+                        // (socat's) does not have: its device file is read and written directly.
+                        FileStream fs = new FileStream(Name, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1);
+                        connection = fs;
+                        stream = fs;
+                    }
                 }
                 else
                 {
@@ -183,7 +196,7 @@ namespace EVTARIX.ZPortLib
                 isOpen = true;
                 Thread reader = new Thread(new ParameterizedThreadStart(ReadLoop));
                 reader.IsBackground = true;
-                reader.Start(stream);
+                reader.Start(new object[] { connection, stream });
                 return true;
             }
             catch (Exception)
@@ -221,23 +234,35 @@ namespace EVTARIX.ZPortLib
         internal void Close()
         {
             SetHeartbeat(false);
-            isOpen = false;
-            if (connection != null)
-            {
+            // An open serial port is closed by its reader between two reads: Mono's serial stream
+            // polls its file descriptor, then reads it, and the two must not outlive it.
+            if (connection != null && !(connection is SerialPort && isOpen))
                 connection.Dispose();
-                connection = null;
-            }
+            isOpen = false;
+            stream = null;
+            connection = null;
         }
 
         private void ReadLoop(object state)
         {
-            Stream s = (Stream)state;
+            IDisposable conn = (IDisposable)((object[])state)[0];
+            Stream s = (Stream)((object[])state)[1];
             ushort id;
             byte[] payload;
             try
             {
-                while (ZpiCodec.ReadFrame(s, out id, out payload))
+                while (s == stream)
                 {
+                    try
+                    {
+                        if (!ZpiCodec.ReadFrame(s, out id, out payload))
+                            break;
+                    }
+                    catch (TimeoutException)
+                    {
+                        // A serial read wakes up to see whether the port was closed.
+                        continue;
+                    }
                     Type idType = (SpiVersion == SpiFormatVersion.SPIFormat1) ? typeof(EVTARIX.ZPI1.MESSAGE_ID) : typeof(EVTARIX.ZPI2.MESSAGE_ID);
                     object msg = null;
                     try
@@ -264,6 +289,8 @@ namespace EVTARIX.ZPortLib
             // Only the reader of the current stream marks the port closed.
             if (s == stream)
                 isOpen = false;
+            if (conn is SerialPort)
+                conn.Dispose();
         }
 
         private void RaiseTrace(MESSAGE_TYPE type, string text)
