@@ -1140,6 +1140,7 @@ namespace EVTARIX.ZTool
 		{
 			// causes the application to write all parameters to the device
 			btnWriteDevCfg_Click(sender, e);
+			btnWriteNwkCfg_Click(sender, e);
 		}
 		#endregion
 	}

@@ -869,9 +869,7 @@ namespace EVTARIX.ZTool
             for (int i = 0; i < listViewSerialDevs.Items.Count; i++)
             {
                 ListViewItem lvi = listViewSerialDevs.Items[i];
-                FormSerialInfo.ComPortSettings cps = lvi.Tag as FormSerialInfo.ComPortSettings;
-                if (cps == null)
-                    cps = new FormSerialInfo.ComPortSettings();
+                FormSerialInfo.ComPortSettings cps = (FormSerialInfo.ComPortSettings)lvi.Tag;
                 temp[i] = string.Join("*", new string[] { lvi.SubItems[CONN_NAME_INDEX].Text,
                                                           lvi.SubItems[ALIAS_NAME_INDEX].Text,
                                                           lvi.SubItems[CONN_STATE_INDEX].Text,

@@ -33,7 +33,6 @@ namespace ZTool.Tests
         private void Close()
         {
             config.Hide();
-            device.Stop();
             main.Hide();
         }
 
@@ -67,13 +66,8 @@ namespace ZTool.Tests
         [Fact]
         public void ConfigurationListsTheScannedDevicesWithTheActiveOneSelected()
         {
-            FormMain main = MainFormTests.Open();
-            Device device1, device2;
-            string first = Ui.StartDevice(out device1);
-            string second = Ui.StartDevice(out device2);
-            DeviceTests.AddSocket(main, first, "First");
-            DeviceTests.AddSocket(main, second, "Second");
-            DeviceTests.Scan(main);
+            string first, second;
+            FormMain main = DeviceTests.OpenWithTwoDevices(out first, out second);
             string[] items = null;
             object selected = null;
             Ui.OnDialog<FormDeviceConfig>(f =>
@@ -87,8 +81,6 @@ namespace ZTool.Tests
 
             Assert.Equal(new[] { first, second }, items);
             Assert.Equal(second, selected);
-            device1.Stop();
-            device2.Stop();
             main.Hide();
         }
 
@@ -166,14 +158,16 @@ namespace ZTool.Tests
             menu.MenuItems[1].PerformClick();
             Assert.Equal("0x01", Value("LOGICAL_TYPE"));
 
-            // Write sends the value last read, loaded or validated; Write All validates first.
+            // Write sends the value last read, loaded or validated; Write All validates both lists first.
             Nv[0x03] = new byte[] { 0x05 };
             Row("STARTUP_OPTION").Selected = true;
             menu.MenuItems[2].PerformClick();
             Assert.Equal(new byte[] { 0x02 }, Nv[0x03]);
             Row("LOGICAL_TYPE").SubItems[1].Text = "0x02";
-            menu.MenuItems[3].PerformClick();
+            Row("PANID").SubItems[1].Text = "0x0102";
+            List(true).ContextMenu.MenuItems[3].PerformClick();
             Assert.Equal(new byte[] { 0x02 }, Nv[0x87]);
+            Assert.Equal(new byte[] { 0x02, 0x01 }, Nv[0x83]);
 
             Ui.TakeMessages();
             List(false).SelectedItems.Clear();

@@ -66,6 +66,21 @@ namespace ZTool.Tests
             return main;
         }
 
+        /// <summary>
+        /// A main window that has scanned two new stand-ins, aliased "First" and "Second".
+        /// </summary>
+        public static FormMain OpenWithTwoDevices(out string first, out string second)
+        {
+            FormMain main = MainFormTests.Open();
+            Device device;
+            first = Ui.StartDevice(out device);
+            second = Ui.StartDevice(out device);
+            AddSocket(main, first, "First");
+            AddSocket(main, second, "Second");
+            Scan(main);
+            return main;
+        }
+
         public static FormLog Log(FormMain main, string name)
         {
             return main.MdiChildren.OfType<FormLog>().Single(l => l.Name == name);
@@ -104,9 +119,9 @@ namespace ZTool.Tests
         {
             FormMain.configData.cfgData.expectedStackVersion = "2.5.1";
             FormMain main = MainFormTests.Open();
-            Device device1, device2;
-            string zpi2 = Ui.StartDevice(out device2, 2, "2.5.1");
-            string zpi1 = Ui.StartDevice(out device1, 1, "1.4.3");
+            Device device;
+            string zpi2 = Ui.StartDevice(out device, 2, "2.5.1");
+            string zpi1 = Ui.StartDevice(out device, 1, "1.4.3");
             AddSocket(main, zpi2, "Coord");
             AddSocket(main, zpi1, "Old");
 
@@ -124,8 +139,6 @@ namespace ZTool.Tests
             Assert.Equal(Color.Red, ColorOf(Log(main, zpi1), "*** WARNING ***"));
             Assert.Contains("(1.4.3)", Log(main, zpi1).LogTB.Text);
             Assert.DoesNotContain("WARNING", Log(main, zpi2).LogTB.Text);
-            device1.Stop();
-            device2.Stop();
             main.Hide();
         }
 
@@ -149,13 +162,8 @@ namespace ZTool.Tests
         [Fact]
         public void SelectingADeviceMovesStatusLogAndTreeToIt()
         {
-            FormMain main = MainFormTests.Open();
-            Device device1, device2;
-            string first = Ui.StartDevice(out device1);
-            string second = Ui.StartDevice(out device2);
-            AddSocket(main, first, "First");
-            AddSocket(main, second, "Second");
-            Scan(main);
+            string first, second;
+            FormMain main = OpenWithTwoDevices(out first, out second);
             MsgListManager tree = Ui.Field<MsgListManager>(main, "msgListManager");
             StatusBarPanel devPanel = Ui.Field<StatusBarPanel>(main, "devPanel");
             Assert.StartsWith("Active Device: " + second, devPanel.Text);
@@ -167,8 +175,6 @@ namespace ZTool.Tests
             Ui.Call(Log(main, second), "OnEnter", EventArgs.Empty);
             Assert.StartsWith("Active Device: " + second, devPanel.Text);
             Assert.Equal(second + " - Second", tree.Nodes[0].Text);
-            device1.Stop();
-            device2.Stop();
             main.Hide();
         }
 
@@ -201,7 +207,6 @@ namespace ZTool.Tests
             Assert.Equal("0x0", Property(again, "Offset").GetValue(again));
             formats[0].PerformClick();
             Ui.Call(tree, "SaveConfig");
-            device.Stop();
             main.Hide();
         }
 
@@ -303,7 +308,6 @@ namespace ZTool.Tests
             Ui.Field<MsgListManager>(main, "msgListManager").ContextMenuHelp_OnClick(null, EventArgs.Empty);
 
             Assert.Contains(Ui.TakeMessages(), m => m.Contains("SYS_OSAL_NV_WRITE:\n    Writes bytes of an NV item"));
-            device.Stop();
             main.Hide();
         }
 
@@ -322,7 +326,6 @@ namespace ZTool.Tests
             Assert.True(Ui.Pump(() => log.LogTB.Text.Contains("RX: SYS_OSAL_NV_READ_SRSP")));
             Assert.Equal(Color.Red, ColorOf(log, "TX: SYS_OSAL_NV_READ Id=0x83, Offset=0x0"));
             Assert.Equal(Color.Blue, ColorOf(log, "RX: SYS_OSAL_NV_READ_SRSP Status=SUCCESS, Value=[00 00]"));
-            device.Stop();
             main.Hide();
         }
 
@@ -343,15 +346,7 @@ namespace ZTool.Tests
             Assert.Contains("while on", log.LogTB.Text);
 
             Font font = new Font("Courier New", 12);
-            Ui.OnDialog(f =>
-            {
-                FontDialog dialog = Ui.Field(f, "owner") as FontDialog;
-                if (dialog == null)
-                    return false;
-                dialog.Font = font;
-                f.DialogResult = DialogResult.OK;
-                return true;
-            });
+            Ui.OnCommonDialog<FontDialog>(dialog => dialog.Font = font);
             log.MI_LOG_FONT.PerformClick();
             Assert.Equal(12, log.LogTB.Font.Size);
 
@@ -364,20 +359,14 @@ namespace ZTool.Tests
             Ui.Call(log, "ToolBar1_ButtonClick", log.ToolBar1, new ToolBarButtonClickEventArgs(log.ClearBtn));
             Assert.DoesNotContain("while on", log.LogTB.Text);
             Assert.StartsWith("Start Time: ", log.LogTB.Text);
-            device.Stop();
             main.Hide();
         }
 
         [Fact]
         public void FileAndViewMenusSaveAndClearTheLogs()
         {
-            FormMain main = MainFormTests.Open();
-            Device device1, device2;
-            string first = Ui.StartDevice(out device1);
-            string second = Ui.StartDevice(out device2);
-            AddSocket(main, first, "First");
-            AddSocket(main, second, "Second");
-            Scan(main);
+            string first, second;
+            FormMain main = OpenWithTwoDevices(out first, out second);
             Log(main, first).WriteMessageToLog("first text", Color.Black);
             Log(main, second).WriteMessageToLog("second text", Color.Black);
 
@@ -400,8 +389,6 @@ namespace ZTool.Tests
             Assert.Contains("first text", Log(main, first).LogTB.Text);
             Ui.Click(main, "MI_VIEW_CLEARALL");
             Assert.DoesNotContain("first text", Log(main, first).LogTB.Text);
-            device1.Stop();
-            device2.Stop();
             main.Hide();
         }
         [Flags]

@@ -120,7 +120,6 @@ namespace ZTool.Tests
             Assert.Contains("reading\n" + name + " TX: SYS_OSAL_NV_READ Id=0x83, Offset=0x0\n" + name + " RX: SYS_OSAL_NV_READ_SRSP Status=SUCCESS, Value=[00 00]\nstatus SUCCESS, 2 bytes", Output.Text);
             Assert.Equal(Color.Green, ColorOf("*** SCRIPT COMPLETE ***"));
             Assert.Equal("Ready", form.StatusBarPanelState.Text);
-            device.Stop();
             main.Hide();
             form.Close();
         }
@@ -150,6 +149,11 @@ namespace ZTool.Tests
             File.Delete(missing);
             Ui.Call(tree, "ContextMenu_OnRun", null, EventArgs.Empty);
             Assert.True(Shows("*** SCRIPT FILE NOT FOUND ***"));
+
+            File.WriteAllText("GlobalConfig.xml", "<GlobalConfigurations />");
+            Select(tree, thrower);
+            ClickToolbar("RunBtn");
+            Assert.True(Shows("*** CONFIG FILE ERROR ***"));
             form.Close();
         }
 

@@ -190,15 +190,7 @@ namespace ZTool.Tests
             FormSettings fs = NewSettings();
             Assert.Equal("notepad.exe", fs.EditorPath);
 
-            Ui.OnDialog(f =>
-            {
-                FolderBrowserDialog dialog = Ui.Field(f, "owner") as FolderBrowserDialog;
-                if (dialog == null)
-                    return false;
-                dialog.SelectedPath = folder;
-                f.DialogResult = DialogResult.OK;
-                return true;
-            });
+            Ui.OnCommonDialog<FolderBrowserDialog>(dialog => dialog.SelectedPath = folder);
             Ui.Click(fs, "btnScriptAdd");
             Assert.Equal(new[] { folder }, fs.ScriptPaths);
 

@@ -68,6 +68,23 @@ namespace ZTool.Tests
         }
 
         /// <summary>
+        /// The next common dialog of type T (a font or folder dialog): act fills it in, then it
+        /// closes with OK.
+        /// </summary>
+        public static void OnCommonDialog<T>(Action<T> act) where T : CommonDialog
+        {
+            OnDialog(f =>
+            {
+                T dialog = Field(f, "owner") as T;
+                if (dialog == null)
+                    return false;
+                act(dialog);
+                f.DialogResult = DialogResult.OK;
+                return true;
+            });
+        }
+
+        /// <summary>
         /// Answers the next file dialog with path.
         /// </summary>
         public static void OnFileDialog(string path)
