@@ -876,12 +876,7 @@ namespace EVTARIX.ZTool
                                                           cps.dataBits, cps.rate, cps.parity,
                                                           cps.handshake, cps.stopBits });
             }
-
-            RegistryKey appregKey = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\CalteZa\" +
-                        REG_FOLDER_NAME + @"\" + Application.ProductName + @"\Settings");
-            appregKey.SetValue("ComAutoScan", checkBoxComAutoScan.Checked.ToString());
-            appregKey.SetValue("ComsInfo", temp);
-            appregKey.Close();
+            SaveList("ComAutoScan", checkBoxComAutoScan, "ComsInfo", temp);
         }
 
         private void SaveSockets()
@@ -892,11 +887,19 @@ namespace EVTARIX.ZTool
                 temp[i] = listViewSocketDevs.Items[i].SubItems[CONN_NAME_INDEX].Text + "*" +
                           listViewSocketDevs.Items[i].SubItems[ALIAS_NAME_INDEX].Text;
             }
+            SaveList("SocketAutoScan", checkBoxSocketAutoScan, "SocketsInfo", temp);
+        }
 
+        /// <summary>
+        /// Writes a list and its auto scan choice to the key that GetComs and GetSockets read,
+        /// creating it when missing.
+        /// </summary>
+        private void SaveList(string autoScanName, CheckBox autoScan, string listName, string[] list)
+        {
             RegistryKey appregKey = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\CalteZa\" +
                         REG_FOLDER_NAME + @"\" + Application.ProductName + @"\Settings");
-            appregKey.SetValue("SocketAutoScan", checkBoxSocketAutoScan.Checked.ToString());
-            appregKey.SetValue("SocketsInfo", temp);
+            appregKey.SetValue(autoScanName, autoScan.Checked.ToString());
+            appregKey.SetValue(listName, list);
             appregKey.Close();
         }
 
