@@ -401,7 +401,7 @@ namespace EVTARIX.ZTool
 			// Buttons are matched by their position in the toolbar.
 			if (this.ToolBar1.Buttons.IndexOf(e.Button) == this.ToolBar1.Buttons.IndexOf(this.RunBtn))
 			{
-				this.RunScript();
+				this.MI_SCRIPT_CONTROL_RUN_Click(sender, e);
 			}
 			else if (this.ToolBar1.Buttons.IndexOf(e.Button) == this.ToolBar1.Buttons.IndexOf(this.AbortBtn))
 			{

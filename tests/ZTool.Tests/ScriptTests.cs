@@ -109,7 +109,7 @@ namespace ZTool.Tests
             string file = Script("run.zjs",
                 "trace('reading');\n" +
                 "var r = send('Coord', 'SYS_OSAL_NV_READ', { Id: 0x83, Offset: 0 });\n" +
-                "trace('status ' + r.Status + ', ' + r.Value.length + ' bytes');\n");
+                "trace(r.Status + ' ' + r.Value);\n");
             ScriptListManager tree = Open();
             Select(tree, file);
 
@@ -117,7 +117,7 @@ namespace ZTool.Tests
 
             Assert.True(Shows("*** SCRIPT COMPLETE ***"));
             Assert.Contains("*** SCRIPT STARTED : " + file, Output.Text);
-            Assert.Contains("reading\n" + name + " TX: SYS_OSAL_NV_READ Id=0x83, Offset=0x0\n" + name + " RX: SYS_OSAL_NV_READ_SRSP Status=SUCCESS, Value=[00 00]\nstatus SUCCESS, 2 bytes", Output.Text);
+            Assert.Contains("reading\n" + name + " TX: SYS_OSAL_NV_READ Id=0x83, Offset=0x0\n" + name + " RX: SYS_OSAL_NV_READ_SRSP Status=SUCCESS, Value=[00 00]\nSUCCESS 0,0\n", Output.Text);
             Assert.Equal(Color.Green, ColorOf("*** SCRIPT COMPLETE ***"));
             Assert.Equal("Ready", form.StatusBarPanelState.Text);
             main.Hide();
@@ -171,7 +171,7 @@ namespace ZTool.Tests
             Ui.Pump(200);
             Assert.DoesNotContain("after", Output.Text);
 
-            form.MI_SCRIPT_CONTROL_RUN.PerformClick();
+            ClickToolbar("RunBtn");
             Assert.True(Shows("*** SCRIPT COMPLETE ***"));
             Assert.Contains("before\n", Output.Text);
             Assert.Contains("after\n", Output.Text);

@@ -10,6 +10,7 @@ using System.Xml;
 using EVTARIX.ZPI;
 using EVTARIX.ZPortLib;
 using Jint;
+using Jint.Native;
 using Jint.Runtime;
 
 namespace TI.ZScript
@@ -40,6 +41,7 @@ namespace TI.ZScript
         private string errorMessage = "";
         private uint timeoutMs;
         private XmlNodeList deviceList;
+        private Engine engine;
 
         /// <summary>
         /// Why the last run failed.
@@ -87,7 +89,7 @@ namespace TI.ZScript
                 zp.AddOnTrace(traceHandler);
             try
             {
-                Engine engine = new Engine(options => options.CancellationToken(cancel.Token));
+                engine = new Engine(options => options.CancellationToken(cancel.Token));
                 engine.SetValue("trace", new Action<object>(Trace));
                 engine.SetValue("pause", new Action(Pause));
                 engine.SetValue("send", new Func<string, string, object, object>(Send));
@@ -209,7 +211,7 @@ namespace TI.ZScript
                 if (val is Enum)
                     val = val.ToString();
                 else if (val is byte[])
-                    val = Array.ConvertAll((byte[])val, b => (double)b);
+                    val = new JsArray(engine, Array.ConvertAll((byte[])val, b => (JsValue)(double)b));
                 else
                     val = Convert.ToDouble(val);
                 result[fi.Name] = val;
