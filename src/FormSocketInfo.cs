@@ -44,39 +44,39 @@ namespace EVTARIX.ZTool
 			//
 			// labelName
 			//
-			this.labelName.SetBounds(12, 15, 90, 20);
+			this.labelName.SetBounds(12, 15, 120, 20);
 			this.labelName.Text = "Socket (host:port)";
 			//
 			// textBoxName
 			//
-			this.textBoxName.SetBounds(110, 12, 150, 21);
+			this.textBoxName.SetBounds(140, 12, 150, 21);
 			//
 			// labelAlias
 			//
-			this.labelAlias.SetBounds(12, 43, 90, 20);
+			this.labelAlias.SetBounds(12, 43, 120, 20);
 			this.labelAlias.Text = "Device Alias";
 			//
 			// textBoxAlias
 			//
-			this.textBoxAlias.SetBounds(110, 40, 150, 21);
+			this.textBoxAlias.SetBounds(140, 40, 150, 21);
 			//
 			// OKBtn
 			//
 			this.OKBtn.DialogResult = System.Windows.Forms.DialogResult.OK;
-			this.OKBtn.SetBounds(104, 75, 75, 23);
+			this.OKBtn.SetBounds(134, 75, 75, 23);
 			this.OKBtn.Text = "OK";
 			//
 			// CancelBtn
 			//
 			this.CancelBtn.DialogResult = System.Windows.Forms.DialogResult.Cancel;
-			this.CancelBtn.SetBounds(185, 75, 75, 23);
+			this.CancelBtn.SetBounds(215, 75, 75, 23);
 			this.CancelBtn.Text = "Cancel";
 			//
 			// FormSocketInfo
 			//
 			this.AcceptButton = this.OKBtn;
 			this.CancelButton = this.CancelBtn;
-			this.ClientSize = new System.Drawing.Size(274, 110);
+			this.ClientSize = new System.Drawing.Size(304, 110);
 			this.Controls.Add(this.labelName);
 			this.Controls.Add(this.textBoxName);
 			this.Controls.Add(this.labelAlias);
