@@ -29,6 +29,7 @@ namespace EVTARIX.ZPortLib
         private PortSettings settings;
         private IDisposable connection;
         private volatile Stream stream;
+        private Stream output;
         private bool isOpen;
         private TraceEventHandler onTrace;
         private ErrorEventHandler onError;
@@ -92,8 +93,9 @@ namespace EVTARIX.ZPortLib
             {
                 lock (this)
                 {
-                    stream.Write(frame, 0, frame.Length);
-                    stream.Flush();
+                    Stream s = output ?? stream;
+                    s.Write(frame, 0, frame.Length);
+                    s.Flush();
                 }
             }
             catch (Exception ex)
@@ -176,10 +178,13 @@ namespace EVTARIX.ZPortLib
                     catch (IOException)
                     {
                         // Mono's SerialPort sets the modem lines on open, which a pseudo-terminal
-                        // (socat's) does not have: its device file is read and written directly.
+                        // (socat's) does not have: its device file is read and written directly,
+                        // written through a second stream, since Mono's FileStream cannot be
+                        // written on one thread while another waits to read it.
                         FileStream fs = new FileStream(Name, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1);
                         connection = fs;
                         stream = fs;
+                        output = new FileStream(Name, FileMode.Open, FileAccess.Write, FileShare.ReadWrite, 1);
                     }
                 }
                 else
@@ -238,8 +243,11 @@ namespace EVTARIX.ZPortLib
             // polls its file descriptor, then reads it, and the two must not outlive it.
             if (connection != null && !(connection is SerialPort && isOpen))
                 connection.Dispose();
+            if (output != null)
+                output.Dispose();
             isOpen = false;
             stream = null;
+            output = null;
             connection = null;
         }
 
