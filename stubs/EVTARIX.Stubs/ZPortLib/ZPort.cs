@@ -179,7 +179,7 @@ namespace EVTARIX.ZPortLib
                     {
                         // Mono's SerialPort sets the modem lines on open, which a pseudo-terminal
                         // (socat's) does not have: its device file is read and written directly,
-                        // written through a second stream, since Mono's FileStream cannot be
+                        // writes going through a second stream, since Mono's FileStream cannot be
                         // written on one thread while another waits to read it.
                         FileStream fs = new FileStream(Name, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1);
                         connection = fs;
