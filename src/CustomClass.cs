@@ -70,12 +70,16 @@ namespace EVTARIX.ZTool
         public void Remove(string Name)
         {
             // Only the first property with a matching name is removed; returning at once also
-            // avoids changing the list while enumerating it.
+            // avoids changing the list while enumerating it. The later properties move up, so
+            // their indexes and the cached descriptors are renewed.
             foreach(CustomProperty value in List)
             {
                 if(value.Name == Name)
                 {
                     List.Remove(value);
+                    for (int i = 0; i < this.Count; i++)
+                        this[i].Index = i;
+                    pdcFields = null;
                     return;
                 }
             }            
@@ -181,9 +185,8 @@ namespace EVTARIX.ZTool
         /// </summary>
         public PropertyDescriptorCollection GetProperties(Attribute[] attributes)
         {
-            // The descriptor collection is built once and cached, so attributes passed on later
-            // calls are ignored and properties added or removed after the first call are not
-            // reflected.
+            // The descriptor collection is built once and cached until a property is removed, so
+            // attributes passed on later calls are ignored.
             if (pdcFields == null)
             {
                 PropertyDescriptor[] props = new PropertyDescriptor[this.Count];
@@ -288,14 +291,12 @@ namespace EVTARIX.ZTool
         /// </summary>        
         private void Value_OnDisplayChangedHandler(string paramName, string mode)
         {
-            // Mode listeners are notified only when a property update listener is also subscribed;
-            // otherwise the mode change is dropped.
+            if(OnModeUpdateHandler != null)
+            {
+                OnModeUpdateHandler(paramName, mode);
+            }
             if(OnPropUpdatedHandler != null)
             {       
-                if(OnModeUpdateHandler != null)
-                {
-                    OnModeUpdateHandler(paramName, mode);
-                }
                 this.OnPropUpdatedHandler();
             }
         }
@@ -366,7 +367,7 @@ namespace EVTARIX.ZTool
             Value.OnDisplayChangedHandler+= new CustomProperty.DisplayChangedEventHandler(Value_OnDisplayChangedHandler);
             Value.OnPropUpdatedHandler   += new CustomProperty.PropUpdatedEventHandler(Value_OnPropUpdatedHandler);
             // Index is the position at insertion, and the change handler uses it to find the
-            // following field; removing an item shifts positions without updating Index.
+            // following field; Remove renews it.
             Value.Index = List.Count;
             List.Add(Value);
         }

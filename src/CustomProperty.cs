@@ -43,8 +43,8 @@ namespace EVTARIX.ZTool
 		private FieldInfo fieldInfo;
 		private bool isDynamicLen;
 		/// <summary>
-		/// For numbers, slot 0 is Dec and slot 1 is Hex; for byte arrays the same slots hold Edit
-		/// and Clear. Stays null for other types.
+		/// For numbers, slot 0 is Dec and slot 1 is Hex; for byte arrays, and fields declared as
+		/// object, the same slots hold Edit and Clear. Stays null for other types.
 		/// </summary>
 		private MenuItem[] displayFmts;
 		private object obj;
@@ -88,7 +88,8 @@ namespace EVTARIX.ZTool
 					SelectMenuItem(displayFmts[DEC_INDEX]);
 				}
 			}
-			else if (fieldInfo.FieldType.Equals(System.Type.GetType("System.Byte[]")))
+			else if (fieldInfo.FieldType.Equals(System.Type.GetType("System.Byte[]")) ||
+			         fieldInfo.FieldType.Equals(System.Type.GetType("System.Object")))
 			{
 				displayFmts = new MenuItem[2];
 				displayFmts[DEC_INDEX] = new MenuItem("Edit",
@@ -219,7 +220,8 @@ namespace EVTARIX.ZTool
 			get
 			{
 				// Dec shows the plain value; Hex shows "0x" plus upper-case digits, e.g. 255 gives
-				// "0xFF". The Dec check state is read, so the menus must exist.
+				// "0xFF" and an Int16 of -1 gives "0xFFFF". The Dec check state is read, so the
+				// menus must exist.
 				if (IsNumber())
 				{
 					if (displayFmts[DEC_INDEX].Checked)
@@ -228,7 +230,7 @@ namespace EVTARIX.ZTool
 					}
 					else
 					{
-						return "0x" + Convert.ToUInt64(paramValue).ToString("x").ToUpper();
+						return "0x" + ((IFormattable)paramValue).ToString("X", null);
 					}
 				}
 				else
@@ -241,13 +243,14 @@ namespace EVTARIX.ZTool
 			{
 				if (IsNumber())
 				{
-					// Removes only a lower-case "0x" prefix. The text is parsed in the base of the
-					// current menu choice, so "10" is 16 in Hex mode. Convert throws on bad or
-					// out-of-range text and the value stays unchanged.
+					// Removes only a lower-case "0x" prefix. Text is parsed in the base of the current
+					// menu choice, so "10" is 16 in Hex mode; a number, as the constructor passes,
+					// is always decimal. Convert throws on bad or out-of-range text and the value
+					// stays unchanged.
 					string sVal = value.ToString().Replace("0x", "");
 					int numBase;
 
-					if (displayFmts[HEX_INDEX].Checked)
+					if (displayFmts[HEX_INDEX].Checked && value is string)
 					{
 						// Hex
 						numBase = 16;
@@ -382,7 +385,7 @@ namespace EVTARIX.ZTool
 				    (Convert.ToInt32(paramValue) == 0))
 				{
 					// Set to the predefined enum 0
-					FieldInfo[] fieldArray = fi.FieldType.GetFields();
+					FieldInfo[] fieldArray = fi.FieldType.GetFields(BindingFlags.Public | BindingFlags.Static);
 
 					// Set to the first enum value
 					return (fieldArray[0].GetValue(null));

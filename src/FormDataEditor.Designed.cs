@@ -125,7 +125,7 @@ namespace EVTARIX.ZTool
             bool error = false;
             char[] splitChars = { ' ', ',', '.', ':', '\t', '\f', '\0' };   // List Of Valid Delimeters
             string tmp = this.tbUserDataBytes.Text.Trim();      // Remove Beginning & Trailing Spaces
-            string[] inputStrArray = tmp.Split(splitChars);     // Split The Input Value
+            string[] inputStrArray = tmp.Split(splitChars, StringSplitOptions.RemoveEmptyEntries);     // Split The Input Value
             int i = 0;
 
             // Perform An Initial Copy Of The Original Data & Modify The

@@ -625,7 +625,10 @@ namespace EVTARIX.ZTool
 					}
 				}
 			}
-			catch {}
+			catch (Exception exc)
+			{
+				MessageBox.Show("Error loading parameters.  " + exc.Message);
+			}
 		}
 		private void WriteToDevice(ListDictionary ldKeys, ListView lvConfig)
 		{
@@ -812,22 +815,24 @@ namespace EVTARIX.ZTool
 						ki.ValueInBytes[0] = Convert.ToByte(valStr, 16);	// string is in hex
 						break;
 					case "INT16":
-						// Base-16 parsing reads two's-complement text, so "FFFF" becomes -1. The
-						// array is replaced by exactly one value's bytes, whatever Length is.
-						ki.ValueInBytes = BitConverter.GetBytes(Convert.ToInt16(valStr, 16));
+						// Base-16 parsing reads two's-complement text, so "FFFF" becomes -1. As for
+						// BYTE, only the first element's bytes change and the array keeps its length.
+						BitConverter.GetBytes(Convert.ToInt16(valStr, 16)).CopyTo(ki.ValueInBytes, 0);
 						break;
 					case "UINT16":
-						ki.ValueInBytes = BitConverter.GetBytes(Convert.ToUInt16(valStr, 16));
+						BitConverter.GetBytes(Convert.ToUInt16(valStr, 16)).CopyTo(ki.ValueInBytes, 0);
 						break;		
 					case "UINT32":
-						ki.ValueInBytes = BitConverter.GetBytes(Convert.ToUInt32(valStr, 16));
+						BitConverter.GetBytes(Convert.ToUInt32(valStr, 16)).CopyTo(ki.ValueInBytes, 0);
 						break;
 					case "UINT64":
-						ki.ValueInBytes = BitConverter.GetBytes(Convert.ToUInt64(valStr, 16));
+						BitConverter.GetBytes(Convert.ToUInt64(valStr, 16)).CopyTo(ki.ValueInBytes, 0);
 						break;
 					case "BYTE[]":
-						// The array length follows the text length, not NumOfBytes.
-						ki.ValueInBytes = System.Text.Encoding.ASCII.GetBytes(valStr);
+						// The text is cut or zero-padded to NumOfBytes, the length the write sends.
+						byte[] text = System.Text.Encoding.ASCII.GetBytes(valStr);
+						Array.Resize(ref text, ki.NumOfBytes);
+						ki.ValueInBytes = text;
 						break;
 					default:
 						break;
@@ -939,8 +944,8 @@ namespace EVTARIX.ZTool
 		{
 			// Shows two dialogs in turn: device list first, then network list. Cancelling one does
 			// not skip the other.
-			SaveCfgFile("Save Device Specific Config File", "Device Config - " + comboBoxDevices.SelectedItem.ToString() + ".xml", listViewDevCfg, DEV_SPECIFIC);
-			SaveCfgFile("Save Network Specific Config File", "Network Config - " + comboBoxDevices.SelectedItem.ToString() + ".xml", listViewNwkCfg, "NetworkSpecific");
+			SaveCfgFile("Save Device Specific Config File", "Device Config - " + comboBoxDevices.SelectedItem + ".xml", listViewDevCfg, DEV_SPECIFIC);
+			SaveCfgFile("Save Network Specific Config File", "Network Config - " + comboBoxDevices.SelectedItem + ".xml", listViewNwkCfg, "NetworkSpecific");
 		}
 
 		private void SaveCfgFile(string title, string defaultName, ListView lv, string rootName)
@@ -1074,7 +1079,7 @@ namespace EVTARIX.ZTool
 
 		public void ContextMenuRead_OnClick(Object sender, EventArgs e)
 		{
-			string devName = comboBoxDevices.SelectedItem.ToString();
+			string devName = Convert.ToString(comboBoxDevices.SelectedItem);
 			ListViewEx listView = null;
 			// The visible tab decides which list the command acts on.
 			if (tabPageDeviceCfg.Visible)
@@ -1108,7 +1113,7 @@ namespace EVTARIX.ZTool
 		}
 		public void ContextMenuWrite_OnClick(Object sender, EventArgs e)
 		{
-			string devName = comboBoxDevices.SelectedItem.ToString();
+			string devName = Convert.ToString(comboBoxDevices.SelectedItem);
 			ListViewEx listView = null;
 			if (tabPageDeviceCfg.Visible)
 			{

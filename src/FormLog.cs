@@ -320,9 +320,12 @@ namespace EVTARIX.ZTool {
 
         private void ToolBar1_ButtonClick(System.Object sender, System.Windows.Forms.ToolBarButtonClickEventArgs e) {
 
-            // Only Clear and Save are handled here; clicks on the on/off button face or on Print
-            // do nothing.
-            if (this.ToolBar1.Buttons.IndexOf(e.Button) == this.ToolBar1.Buttons.IndexOf(this.ClearBtn)) {
+            // The on/off button's face toggles logging, as its tooltip says; clicks on Print do
+            // nothing.
+            if (this.ToolBar1.Buttons.IndexOf(e.Button) == this.ToolBar1.Buttons.IndexOf(this.OnOffBtn)) {
+                this.m_xLogOnOff = !this.m_xLogOnOff;
+            }
+            else if (this.ToolBar1.Buttons.IndexOf(e.Button) == this.ToolBar1.Buttons.IndexOf(this.ClearBtn)) {
                 ClearLogFile();
             }
             else if (this.ToolBar1.Buttons.IndexOf(e.Button) == this.ToolBar1.Buttons.IndexOf(this.SaveBtn)) {
@@ -361,9 +364,10 @@ namespace EVTARIX.ZTool {
             if(fid.ShowDialog() == DialogResult.OK) {
                 string filePathName = fid.FileName;
                 // store the contents of the log in a hard file
-                StreamWriter LogFile = new StreamWriter(filePathName);
-                LogFile.Write(LogTB.Text);
-                LogFile.Close();
+                using (StreamWriter LogFile = new StreamWriter(filePathName)) {
+                    LogFile.Write(LogTB.Text);
+                    LogFile.Close();
+                }
             }
         }
         #endregion
@@ -386,7 +390,9 @@ namespace EVTARIX.ZTool {
                     this.BeginInvoke(d, new object[] { text, clr });
                 } else {
                     try {
-                        // The color is set before appending so that the appended text takes it.
+                        // The caret goes to the end and the color is set before appending, so that
+                        // the appended text takes it and a selection the user made keeps its own.
+                        this.LogTB.Select(this.LogTB.TextLength, 0);
                         this.LogTB.SelectionColor = clr;
                         this.LogTB.AppendText(text + "\n");
                     } catch { }

@@ -610,7 +610,7 @@ public class DeviceVersionInfo
 	
 		/// <summary>
 		/// Example: name "COM3" with alias "Coord" gives "COM3 - Coord". TitleToZPort and
-		/// RemoveInactive match menu text against this exact string.
+		/// RemoveInactive match menu text by its "COM3 - " start, since the alias may change later.
 		/// </summary>
 		private string ZPortToTitle(ZPort zp) {
 			return zp.Name + " - " + formSettings.GetAliasName(zp.Name);
@@ -618,12 +618,11 @@ public class DeviceVersionInfo
 
 		private ZPort TitleToZPort(string title) {
 			foreach (EVTARIX.ZPortLib.ZPort zp in zportColl.Values) {
-				if (title == zp.Name + " - " + formSettings.GetAliasName(zp.Name)) {
+				if (title.StartsWith(zp.Name + " - ")) {
 					return zp;
 				}
 			}
-			// Returns null when no device gives this title, for example if the alias changed after
-			// the menu entry was made.
+			// Returns null when no device gives this title.
 			return null;	// we should never get here
 		}
 		#endregion Message Controls
@@ -774,7 +773,7 @@ public class DeviceVersionInfo
 				if (!foundKey) {
 					//remove log
 					foreach (MenuItem mi in MENU_WINDOW.MenuItems) {
-						if (mi != null && mi.Text.Equals(ZPortToTitle((ZPort)zportColl[key]))) {
+						if (mi != null && mi.Text.StartsWith(key + " - ")) {
 							MENU_WINDOW.MenuItems.Remove(mi);
 							break;
 						}

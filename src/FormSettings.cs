@@ -1017,6 +1017,7 @@ namespace EVTARIX.ZTool
                 lvItem.SubItems.Add("No");
                 this.listViewSocketDevs.Items.Add(lvItem);
             }
+            frmSocketInfo.Dispose();
         }
 
         private void btnSocketEdit_Click(object sender, System.EventArgs e)
@@ -1033,6 +1034,7 @@ namespace EVTARIX.ZTool
                     this.listViewSocketDevs.SelectedItems[0].SubItems[0].Text = frmSocketInfo.SocketName;
                     this.listViewSocketDevs.SelectedItems[0].SubItems[1].Text = frmSocketInfo.Alias;
                 }
+                frmSocketInfo.Dispose();
             }
         }
 
@@ -1081,6 +1083,7 @@ namespace EVTARIX.ZTool
                     this.listViewSerialDevs.SelectedItems[0].SubItems[1].Text = frmSerialInfo.GetAliasName();
                     this.listViewSerialDevs.SelectedItems[0].Tag = frmSerialInfo.GetSettings();
                 }
+                frmSerialInfo.Dispose();
             }
         }
 

@@ -120,7 +120,7 @@ namespace EVTARIX.ZTool
 
         public void ContextMenuHelp_OnClick(object sender, EventArgs e)
         {
-            if ((null != this.SelectedNode) && (null != this.SelectedNode.Tag) && (null != OnSendMessageHandler))
+            if ((null != this.SelectedNode) && (null != this.SelectedNode.Tag))
             {
                 MessageBox.Show(((CustomClass)this.SelectedNode.Tag).MessageDescription);
             }

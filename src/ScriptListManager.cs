@@ -228,7 +228,7 @@ namespace EVTARIX.ZTool
 
             // Start the configured script editor with the script file.
             //
-            Process test = Process.Start(this.editorPath, param);
+            using (Process test = Process.Start(this.editorPath, param)) { }
           }
           catch
           {
@@ -328,6 +328,7 @@ namespace EVTARIX.ZTool
     /// <returns>True if files found</returns>
     private bool FindScripts(TreeNode folderNode, string[] strPaths, string p_strExt)
     {
+      bool found = false;
       for (int i = 0; i < strPaths.Length; i++)
       {
         // Missing folders are skipped silently, while every existing folder gets a node, even with
@@ -345,6 +346,7 @@ namespace EVTARIX.ZTool
           FileInfo[] aFiles = new System.IO.DirectoryInfo(strPaths[i]).GetFiles(p_strExt);
           if (aFiles.Length != 0)
           {
+            found = true;
             for (int j = 0; j < aFiles.Length; j++)
               AddFile(file.Nodes, aFiles[j].Name, aFiles[j].FullName);
           }
@@ -360,7 +362,8 @@ namespace EVTARIX.ZTool
 
             //  Look for folders in the folder
             //
-            FindScripts(file, newPaths, p_strExt);
+            if (FindScripts(file, newPaths, p_strExt))
+              found = true;
           }
 
           //  Add it to the drive folders
@@ -369,7 +372,7 @@ namespace EVTARIX.ZTool
         }
       }
 
-      return true;
+      return found;
     }
     #endregion
   }

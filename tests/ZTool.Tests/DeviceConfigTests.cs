@@ -115,6 +115,7 @@ namespace ZTool.Tests
         public void WriteAllSendsTheEditedValuesAndNothingWhenOneIsBad(int format)
         {
             Open(format);
+            Nv[0x81] = System.Text.Encoding.ASCII.GetBytes("Coordinator one!");
             Ui.Click(config, "btnReload");
             Row("POLL_RATE").SubItems[1].Text = "0x0BB8";
             Row("APS_ACK_WAIT_DURATION").SubItems[1].Text = "FFFE";
@@ -127,7 +128,7 @@ namespace ZTool.Tests
             Assert.Equal(new byte[] { 0xB8, 0x0B }, Nv[0x35]);
             Assert.Equal(new byte[] { 0xFE, 0xFF }, Nv[0x44]);
             Assert.Equal(new byte[] { 0xEF, 0xBE }, Nv[0x83]);
-            Assert.Equal("Hello", System.Text.Encoding.ASCII.GetString(Nv[0x81], 0, 5));
+            Assert.Equal(System.Text.Encoding.ASCII.GetBytes("Hello").Concat(new byte[11]), Nv[0x81]);
             Ui.Click(config, "btnReload");
             Assert.Equal("0x0BB8", Value("POLL_RATE"));
             Assert.Equal("0xBEEF", Value("PANID"));
@@ -176,6 +177,21 @@ namespace ZTool.Tests
             Close();
         }
 
+        /// <summary>
+        /// Save To File, its two dialogs answered with dev and nwk; returns the network file.
+        /// </summary>
+        private static XmlDocument SaveFiles(FormDeviceConfig config, string dev, string nwk)
+        {
+            File.Delete(dev);
+            File.Delete(nwk);
+            Ui.OnFileDialog(dev);
+            Ui.OnFileDialog(nwk);
+            Ui.Click(config, "btnSaveCfgFile");
+            XmlDocument doc = new XmlDocument();
+            doc.Load(nwk);
+            return doc;
+        }
+
         [Fact]
         public void SavedFilesOpenWithTheirValuesWithoutReadingTheDevice()
         {
@@ -185,15 +201,9 @@ namespace ZTool.Tests
             Ui.Click(config, "btnReload");
             string dev = Path.Combine(Ui.Folder, "device-config.xml");
             string nwk = Path.Combine(Ui.Folder, "network-config.xml");
-            File.Delete(dev);
-            File.Delete(nwk);
-            Ui.OnFileDialog(dev);
-            Ui.OnFileDialog(nwk);
 
-            Ui.Click(config, "btnSaveCfgFile");
+            XmlDocument doc = SaveFiles(config, dev, nwk);
 
-            XmlDocument doc = new XmlDocument();
-            doc.Load(nwk);
             Assert.Equal("NetworkSpecific", doc.DocumentElement.Name);
             XmlNode panid = doc.SelectSingleNode("/NetworkSpecific/KeyInfo[Name='PANID']");
             Assert.Equal("131", panid["ID"].InnerText);
@@ -268,10 +278,12 @@ namespace ZTool.Tests
         [InlineData("UINT16", "0x1234", new byte[] { 0x34, 0x12 }, "0x1234")]
         [InlineData("UINT32", "0x12345678", new byte[] { 0x78, 0x56, 0x34, 0x12 }, "0x12345678")]
         [InlineData("UINT64", "0x0102030405060708", new byte[] { 8, 7, 6, 5, 4, 3, 2, 1 }, "0x0102030405060708")]
-        [InlineData("BYTE[]", "Hi 0x", new byte[] { 0x48, 0x69, 0x20, 0x30, 0x78 }, "Hi 0x")]
-        public void TextAndBytesConvertByDataType(string dataType, string text, byte[] bytes, string shown)
+        [InlineData("BYTE[]", "Hi 0x", new byte[] { 0x48, 0x69, 0x20, 0x30, 0x78 }, "Hi 0x", 5)]
+        // A key of two elements keeps its four bytes; the text sets the first.
+        [InlineData("UINT16", "0x1234", new byte[] { 0x34, 0x12, 0, 0 }, "0x1234", 2)]
+        public void TextAndBytesConvertByDataType(string dataType, string text, byte[] bytes, string shown, byte length = 1)
         {
-            object key = Key(dataType);
+            object key = Key(dataType, length);
             ListViewItem row = new ListViewItem("KEY");
             row.SubItems.Add(text);
             row.Tag = key;
@@ -280,6 +292,20 @@ namespace ZTool.Tests
 
             Assert.Equal(bytes, Ui.Field<byte[]>(key, "baVal"));
             Assert.Equal(shown, Ui.Call(new FormDeviceConfig(), "DataToString", key));
+        }
+
+        [Fact]
+        public void WithoutADeviceSaveWritesEmptyFilesAndReadSaysNothingIsSelected()
+        {
+            FormDeviceConfig config = new FormDeviceConfig();
+            config.SetDevList(new FormMain.DeviceVersionInfo[0], "");
+
+            XmlDocument doc = SaveFiles(config, Path.Combine(Ui.Folder, "no-device-config.xml"), Path.Combine(Ui.Folder, "no-network-config.xml"));
+
+            Assert.Empty(doc.DocumentElement.ChildNodes);
+            Ui.TakeMessages();
+            config.ContextMenuRead_OnClick(null, EventArgs.Empty);
+            Assert.Contains(Ui.TakeMessages(), m => m.Contains("No parameter selected"));
         }
 
         [Fact]

@@ -149,6 +149,8 @@ namespace ZTool.Tests
             Device device;
             FormMain main = OpenWithDevice(out name, out device);
             Assert.Single(main.MdiChildren);
+            // The entry keeps the alias it was made with.
+            Ui.Field<ListView>(Settings(main), "listViewSocketDevs").Items[0].SubItems[1].Text = "Renamed";
 
             device.Stop();
             List<string> msgs = Scan(main);
@@ -168,6 +170,8 @@ namespace ZTool.Tests
             StatusBarPanel devPanel = Ui.Field<StatusBarPanel>(main, "devPanel");
             Assert.StartsWith("Active Device: " + second, devPanel.Text);
 
+            // An alias changed in the settings after the scan leaves the Window menu entry working.
+            Ui.Field<ListView>(Settings(main), "listViewSocketDevs").Items[0].SubItems[1].Text = "Renamed";
             Ui.Field<MenuItem>(main, "MENU_WINDOW").MenuItems.Cast<MenuItem>().Single(mi => mi.Text == first + " - First").PerformClick();
             Assert.StartsWith("Active Device: " + first, devPanel.Text);
             Assert.Equal(first + " - First", tree.Nodes[0].Text);
@@ -203,8 +207,9 @@ namespace ZTool.Tests
             MsgListManager tree = Ui.Field<MsgListManager>(main, "msgListManager");
             Ui.Call(tree, "SaveConfig");
             Assert.Contains("<name>EVTARIX.ZPI2.SYS_OSAL_NV_READ.Offset</name>", File.ReadAllText("EVTARIX.Config.xml"));
-            CustomClass again = new CustomClass(new EVTARIX.ZPI2.SYS_OSAL_NV_READ(), Ui.Field<XmlNodeList>(tree, "nlDescription"), Ui.Field<XmlNodeList>(tree, "nlConfig"));
-            Assert.Equal("0x0", Property(again, "Offset").GetValue(again));
+            CustomClass again = new CustomClass(new EVTARIX.ZPI2.SYS_OSAL_NV_READ(0x83, 0xFF), Ui.Field<XmlNodeList>(tree, "nlDescription"), Ui.Field<XmlNodeList>(tree, "nlConfig"));
+            Assert.Equal("0xFF", Property(again, "Offset").GetValue(again));
+            Assert.Equal(0xFF, ((EVTARIX.ZPI2.SYS_OSAL_NV_READ)again.MessageObject).Offset);
             formats[0].PerformClick();
             Ui.Call(tree, "SaveConfig");
             main.Hide();
@@ -229,6 +234,32 @@ namespace ZTool.Tests
             Assert.Throws<OverflowException>(() => Property(cc, "Len").SetValue(cc, "300"));
             Assert.Equal(16, msg.Id);
             Assert.Equal(0, msg.Len);
+
+            // A signed field shows its bits in hex.
+            CustomClass signed = new CustomClass(new SignedMessage(), new XmlDocument().ChildNodes, new XmlDocument().ChildNodes);
+            PropertyDescriptor level = Property(signed, "Level");
+            ((CustomPropertyDescriptor)level).DisplayFormatMenu[1].PerformClick();
+            Assert.Equal("0xFFFE", level.GetValue(signed));
+        }
+
+        public class SignedMessage
+        {
+            public short Level = -2;
+        }
+
+        [Fact]
+        public void RemovingAFieldLeavesTheOthersWorking()
+        {
+            CustomClass cc = new CustomClass(new EVTARIX.ZPI2.SYS_OSAL_NV_WRITE(), new XmlDocument().ChildNodes, new XmlDocument().ChildNodes);
+            EVTARIX.ZPI2.SYS_OSAL_NV_WRITE msg = (EVTARIX.ZPI2.SYS_OSAL_NV_WRITE)cc.MessageObject;
+            Assert.NotNull(Property(cc, "Offset"));
+
+            cc.Remove("Offset");
+
+            Assert.Null(Property(cc, "Offset"));
+            Property(cc, "Len").SetValue(cc, "3");
+            Assert.Equal(3, msg.Len);
+            Assert.Equal(new byte[3], msg.Value);
         }
 
         [Fact]
@@ -267,6 +298,34 @@ namespace ZTool.Tests
             Assert.Contains(Ui.TakeMessages(), m => m.Contains("The Data Length Is Set To Zero"));
         }
 
+        public class BlobMessage
+        {
+            public byte Len = 2;
+            public object Data = new byte[] { 1, 2 };
+        }
+
+        [Fact]
+        public void FieldsDeclaredAsObjectGetTheByteArrayMenu()
+        {
+            FormMain main = MainFormTests.Open();
+            PropertyGrid grid = Ui.Field<PropertyGrid>(main, "m_xZControlProperties");
+            CustomClass cc = new CustomClass(new BlobMessage(), new XmlDocument().ChildNodes, new XmlDocument().ChildNodes);
+            grid.SelectedObject = cc;
+            GridItem root = grid.SelectedGridItem;
+            while (root.Parent != null)
+                root = root.Parent;
+            Func<GridItem, IEnumerable<GridItem>> all = null;
+            all = item => new[] { item }.Concat(item.GridItems.Cast<GridItem>().SelectMany(all));
+            grid.SelectedGridItem = all(root).First(i => i.Label == "Data");
+
+            Ui.Call(Ui.Field<MsgListManager>(main, "msgListManager"), "ContextMenuParam_Popup", grid.ContextMenu, EventArgs.Empty);
+
+            Assert.Equal(new[] { "Edit", "Clear" }, grid.ContextMenu.MenuItems.Cast<MenuItem>().Select(mi => mi.Text));
+            grid.ContextMenu.MenuItems[1].PerformClick();
+            Assert.Equal(new byte[2], ((BlobMessage)cc.MessageObject).Data);
+            main.Hide();
+        }
+
         [Fact]
         public void ByteEditorRefusesTooManyItemsAndBadValues()
         {
@@ -290,6 +349,11 @@ namespace ZTool.Tests
             text.Text = "7";
             Ui.Click(editor, "btnAccept");
             Assert.Equal(new byte[] { 7, 0xFF, 3 }, editor.dataNew);
+
+            // Delimiters may be repeated.
+            text.Text = "1,  2, 3";
+            Ui.Click(editor, "btnAccept");
+            Assert.Equal(new byte[] { 1, 2, 3 }, editor.dataNew);
 
             Assert.False(new FormDataEditor().LoadData(new byte[0]));
             Assert.False(new FormDataEditor().LoadData(null));
@@ -344,6 +408,12 @@ namespace ZTool.Tests
             log.WriteMessageToLog("while on", Color.Black);
             Assert.DoesNotContain("while off", log.LogTB.Text);
             Assert.Contains("while on", log.LogTB.Text);
+
+            // Text the user selected keeps its color, and the new line gets its own.
+            log.LogTB.Select(log.LogTB.Find("while on"), 5);
+            log.WriteMessageToLog("in red", Color.Red);
+            Assert.Equal(Color.Red, ColorOf(log, "in red"));
+            Assert.Equal(Color.Black, ColorOf(log, "while on"));
 
             Font font = new Font("Courier New", 12);
             Ui.OnCommonDialog<FontDialog>(dialog => dialog.Font = font);
