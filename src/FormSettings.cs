@@ -573,7 +573,7 @@ namespace EVTARIX.ZTool
                 foreach (ListViewItem lvItemSck in this.listViewSocketDevs.Items)
                 {
                     allConnections[enabledConns++] =
-                        this.MakeSettingsObj(lvItemSck.SubItems[0].Text, false, null);
+                        this.MakeSettingsObj(lvItemSck.SubItems[CONN_NAME_INDEX].Text, false, null);
                 }
             }
 
@@ -673,7 +673,7 @@ namespace EVTARIX.ZTool
             }
 
             if (lvItem != null)
-                return lvItem.SubItems[1].Text;
+                return lvItem.SubItems[ALIAS_NAME_INDEX].Text;
             else
                 return null;
         }
@@ -688,7 +688,7 @@ namespace EVTARIX.ZTool
             foreach (ListViewItem item in itemList.Items)
             {
                 // Exact, case-sensitive match on the first column, and the first match wins.
-                if (itemName.Equals(item.SubItems[0].Text))
+                if (itemName.Equals(item.SubItems[CONN_NAME_INDEX].Text))
                 {
                     return item;
                 }
@@ -705,7 +705,7 @@ namespace EVTARIX.ZTool
                 isPresent = false;
                 foreach (string sysCom in systemComPorts)
                 {
-                    if (sysCom.Equals(lvItem.SubItems[0].Text))
+                    if (sysCom.Equals(lvItem.SubItems[CONN_NAME_INDEX].Text))
                     {
                         isPresent = true;
                         break;
@@ -930,13 +930,14 @@ namespace EVTARIX.ZTool
                         // order. An entry with fewer than eight fields throws
                         // IndexOutOfRangeException and stops loading the remaining entries.
                         string[] portInfo = temp[i].Split(new char[] {'*'});
-                        ListViewItem lvi = new ListViewItem(portInfo[0]);
+                        ListViewItem lvi = new ListViewItem(portInfo[CONN_NAME_INDEX]);
 
-                        lvi.SubItems.Add(portInfo[1]);
-                        lvi.SubItems.Add(portInfo[2]);
-                        lvi.Tag = new FormSerialInfo.ComPortSettings(   portInfo[3], portInfo[4],
-                                                                        portInfo[5], portInfo[6],
-                                                                        portInfo[7]     );
+                        lvi.SubItems.Add(portInfo[ALIAS_NAME_INDEX]);
+                        lvi.SubItems.Add(portInfo[CONN_STATE_INDEX]);
+                        lvi.Tag = new FormSerialInfo.ComPortSettings(   portInfo[COM_DATABITS_INDEX], portInfo[COM_RATE_INDEX],
+                                                                        portInfo[COM_PARITY_INDEX],
+                                                                        portInfo[COM_HANDSHAKE_INDEX],
+                                                                        portInfo[COM_STOPBITS_INDEX]     );
                         this.listViewSerialDevs.Items.Add(lvi);
                     }
                 }
@@ -964,9 +965,9 @@ namespace EVTARIX.ZTool
                         // Socket entries hold only a name and an alias. An entry with fewer than
                         // two fields throws IndexOutOfRangeException.
                         string[] portInfo = temp[i].Split(new char[] {'*'});
-                        ListViewItem lvi = new ListViewItem(portInfo[0]);
+                        ListViewItem lvi = new ListViewItem(portInfo[CONN_NAME_INDEX]);
 
-                        lvi.SubItems.Add(portInfo[1]);
+                        lvi.SubItems.Add(portInfo[ALIAS_NAME_INDEX]);
                         this.listViewSocketDevs.Items.Add(lvi);
                     }
                 }
@@ -1026,13 +1027,13 @@ namespace EVTARIX.ZTool
             {
                 FormSocketInfo frmSocketInfo = new FormSocketInfo();
                 frmSocketInfo.Text = "Edit Socket";
-                frmSocketInfo.SocketName = this.listViewSocketDevs.SelectedItems[0].SubItems[0].Text;
-                frmSocketInfo.Alias = this.listViewSocketDevs.SelectedItems[0].SubItems[1].Text;
+                frmSocketInfo.SocketName = this.listViewSocketDevs.SelectedItems[0].SubItems[CONN_NAME_INDEX].Text;
+                frmSocketInfo.Alias = this.listViewSocketDevs.SelectedItems[0].SubItems[ALIAS_NAME_INDEX].Text;
 
                 if (frmSocketInfo.ShowDialog() == DialogResult.OK)
                 {
-                    this.listViewSocketDevs.SelectedItems[0].SubItems[0].Text = frmSocketInfo.SocketName;
-                    this.listViewSocketDevs.SelectedItems[0].SubItems[1].Text = frmSocketInfo.Alias;
+                    this.listViewSocketDevs.SelectedItems[0].SubItems[CONN_NAME_INDEX].Text = frmSocketInfo.SocketName;
+                    this.listViewSocketDevs.SelectedItems[0].SubItems[ALIAS_NAME_INDEX].Text = frmSocketInfo.Alias;
                 }
                 frmSocketInfo.Dispose();
             }
@@ -1052,18 +1053,18 @@ namespace EVTARIX.ZTool
             // Status moves only between the exact texts "Enabled" and "Disabled", which
             // GetEnabledConnections compares against.
             if (     this.listViewSerialDevs.SelectedItems.Count > 0
-                  && this.listViewSerialDevs.SelectedItems[0].SubItems[2].Text.Equals("Disabled") )
+                  && this.listViewSerialDevs.SelectedItems[0].SubItems[CONN_STATE_INDEX].Text.Equals("Disabled") )
             {
-                this.listViewSerialDevs.SelectedItems[0].SubItems[2].Text = "Enabled";
+                this.listViewSerialDevs.SelectedItems[0].SubItems[CONN_STATE_INDEX].Text = "Enabled";
             }
         }
 
         private void btnSerialDisable_Click(object sender, System.EventArgs e)
         {
             if (     this.listViewSerialDevs.SelectedItems.Count > 0
-                  && this.listViewSerialDevs.SelectedItems[0].SubItems[2].Text.Equals("Enabled") )
+                  && this.listViewSerialDevs.SelectedItems[0].SubItems[CONN_STATE_INDEX].Text.Equals("Enabled") )
             {
-                this.listViewSerialDevs.SelectedItems[0].SubItems[2].Text = "Disabled";
+                this.listViewSerialDevs.SelectedItems[0].SubItems[CONN_STATE_INDEX].Text = "Disabled";
             }
         }
 
@@ -1080,7 +1081,7 @@ namespace EVTARIX.ZTool
 
                 if (frmSerialInfo.ShowDialog() == DialogResult.OK)
                 {
-                    this.listViewSerialDevs.SelectedItems[0].SubItems[1].Text = frmSerialInfo.GetAliasName();
+                    this.listViewSerialDevs.SelectedItems[0].SubItems[ALIAS_NAME_INDEX].Text = frmSerialInfo.GetAliasName();
                     this.listViewSerialDevs.SelectedItems[0].Tag = frmSerialInfo.GetSettings();
                 }
                 frmSerialInfo.Dispose();
@@ -1137,8 +1138,8 @@ namespace EVTARIX.ZTool
 
                     // write child elements information
                     //
-                    IDElement.InnerText			= this.listViewSerialDevs.Items[iCount].SubItems[1].Text;
-                    ConnectionElement.InnerText	= this.listViewSerialDevs.Items[iCount].SubItems[0].Text;
+                    IDElement.InnerText			= this.listViewSerialDevs.Items[iCount].SubItems[ALIAS_NAME_INDEX].Text;
+                    ConnectionElement.InnerText	= this.listViewSerialDevs.Items[iCount].SubItems[CONN_NAME_INDEX].Text;
                     DeviceTypeElement.InnerText	= "NONE";
 
                     // append the child elements to the parent element
@@ -1169,8 +1170,8 @@ namespace EVTARIX.ZTool
 
                     // write child elements information
                     //
-                    IDElement.InnerText			= this.listViewSocketDevs.Items[iCount].SubItems[1].Text;
-                    ConnectionElement.InnerText	= this.listViewSocketDevs.Items[iCount].SubItems[0].Text;
+                    IDElement.InnerText			= this.listViewSocketDevs.Items[iCount].SubItems[ALIAS_NAME_INDEX].Text;
+                    ConnectionElement.InnerText	= this.listViewSocketDevs.Items[iCount].SubItems[CONN_NAME_INDEX].Text;
                     DeviceTypeElement.InnerText	= "NONE";
 
                     // append the child elements to the parent element
