@@ -173,7 +173,7 @@ namespace EVTARIX.ZTool
                         // 1-based item number. For example, a bad third item reports "Data Item
                         // #3".
                         string msg = "Error In Data Entry"     + Environment.NewLine +
-                                     byteStrArg.ToString()   + " Is Not A Valid Value (Data Item #" + i.ToString() + ")" + Environment.NewLine;
+                                     byteStrArg + " Is Not A Valid Value (Data Item #" + i.ToString() + ")" + Environment.NewLine;
                         msgBox.UserMsgBox(SharedObjects.mainWin, MsgBox.MsgTypes.Error, msg, moduleName);
                     }
 

@@ -1003,7 +1003,7 @@ namespace EVTARIX.ZTool
             pKeyInfoNode.AppendChild(pID);
 
             System.Xml.XmlElement pName = doc.CreateElement("Name");
-            pName.InnerText = ki.Name.ToString();
+            pName.InnerText = ki.Name;
             pKeyInfoNode.AppendChild(pName);
 
             System.Xml.XmlElement pLength = doc.CreateElement("Length");
@@ -1011,7 +1011,7 @@ namespace EVTARIX.ZTool
             pKeyInfoNode.AppendChild(pLength);
 
             System.Xml.XmlElement pDataType = doc.CreateElement("DataType");
-            pDataType.InnerText = ki.DataType.ToString();
+            pDataType.InnerText = ki.DataType;
             pKeyInfoNode.AppendChild(pDataType);
 
             // Assumes ValueInBytes holds at least NumOfBytes bytes.

@@ -362,9 +362,8 @@ namespace EVTARIX.ZTool {
             // example "Log" becomes "Log.rtf".
             fid.FileName = this.Name;
             if(fid.ShowDialog() == DialogResult.OK) {
-                string filePathName = fid.FileName;
                 // store the contents of the log in a hard file
-                using (StreamWriter LogFile = new StreamWriter(filePathName)) {
+                using (StreamWriter LogFile = new StreamWriter(fid.FileName)) {
                     LogFile.Write(LogTB.Text);
                     LogFile.Close();
                 }
@@ -421,7 +420,7 @@ namespace EVTARIX.ZTool {
 
         #region "Log Font Menu Sub"
         public void UpdateDefaultLogFont() {
-            this.LogTB.Font = new Font(System.Convert.ToString(LOG_FONT_NAME), LOG_FONT_SIZE);
+            this.LogTB.Font = new Font(LOG_FONT_NAME, LOG_FONT_SIZE);
         }
 
         private void MI_LOG_FONT_Click(System.Object sender, System.EventArgs e) {

@@ -633,12 +633,8 @@ public class DeviceVersionInfo
 		/// </summary>
 		/// <param name="Window"></param>
 		void CenterOnScreen(Form Window) {
-			int screenWidth  = 0;
-			int screenHeight = 0;
-
-			Rectangle primaryMonitorSize = Screen.PrimaryScreen.Bounds;
-			screenWidth = primaryMonitorSize.Width;
-			screenHeight = Screen.PrimaryScreen.Bounds.Height;
+			int screenWidth  = Screen.PrimaryScreen.Bounds.Width;
+			int screenHeight = Screen.PrimaryScreen.Bounds.Height;
 
 			//center the form width and height          
 			this.SetDesktopLocation((screenWidth - this.Width) /2 , (screenHeight - this.Height) /2);
@@ -858,7 +854,7 @@ public class DeviceVersionInfo
 
 		private void MI_TOOLS_CONFIGURATION_Click(object sender, System.EventArgs e)
 		{
-			DeviceVersionInfo[] zportstr = new DeviceVersionInfo[(this.zPortLibCtlr.ZPortList.Length)];
+			DeviceVersionInfo[] zportstr = new DeviceVersionInfo[this.zPortLibCtlr.ZPortList.Length];
 			for(int index = 0; index < this.zPortLibCtlr.ZPortList.Length; index++)
 				zportstr[index] = new DeviceVersionInfo(zPortLibCtlr.ZPortList[index].Name, zPortLibCtlr.ZPortList[index].SpiVersion);
 			formDevCfg.SetDevList(zportstr, activeConn);

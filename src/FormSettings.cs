@@ -724,11 +724,8 @@ namespace EVTARIX.ZTool
 
             if (dlgRes == DialogResult.OK)
             {
-                // Files selected so save them    
-                string strTestScriptPath = FolderBrowserDlg.SelectedPath;
-
                 // Add the folder to the list unless it is already there.
-                AddScriptPaths(strTestScriptPath);
+                AddScriptPaths(FolderBrowserDlg.SelectedPath);
             }
         }
 
@@ -748,9 +745,8 @@ namespace EVTARIX.ZTool
 
             if (dlgRes == DialogResult.OK)
             {
-                // File selected so save it    
-                string strTestScriptPath = OpenFileDlg.FileName;
-                this.EditorTB.Text = strTestScriptPath;
+                // File selected so save it
+                this.EditorTB.Text = OpenFileDlg.FileName;
             }
         }
 

@@ -196,8 +196,7 @@ namespace EVTARIX.ZTool
     protected override void OnDoubleClick(EventArgs e)
     {
       // See if Control key depressed before running the script
-      Keys modKeys = Keys.None;
-      modKeys = ModifierKeys;
+      Keys modKeys = ModifierKeys;
       // Exact match means Ctrl alone opens the editor; Ctrl with Shift or Alt runs the script.
       if (modKeys == Keys.Control)
         ContextMenu_OnEditScript(this, e);
@@ -238,7 +237,6 @@ namespace EVTARIX.ZTool
         }
         else
           MessageBox.Show("Script editor not defined", "Message");
-        ;
       }
     }
 
@@ -333,7 +331,7 @@ namespace EVTARIX.ZTool
       {
         // Missing folders are skipped silently, while every existing folder gets a node, even with
         // no scripts.
-        if (Directory.Exists(Convert.ToString(strPaths[i])))
+        if (Directory.Exists(strPaths[i]))
         {
           //  Create folder node and add to directory
           //
@@ -353,7 +351,7 @@ namespace EVTARIX.ZTool
 
           //  Find any folders in this directory
           //
-          DirectoryInfo[] dirs = new DirectoryInfo(Convert.ToString(strPaths[i])).GetDirectories();
+          DirectoryInfo[] dirs = new DirectoryInfo(strPaths[i]).GetDirectories();
           if (dirs.Length != 0)
           {
             string[] newPaths = new string[dirs.Length];
