@@ -313,7 +313,7 @@ public class DeviceVersionInfo
 			// 
 			this.MI_TOOLS_SCANDEVICES.Index = 0;
 			resources.ApplyResources(this.MI_TOOLS_SCANDEVICES, "MI_TOOLS_SCANDEVICES");
-			this.MI_TOOLS_SCANDEVICES.Click += new System.EventHandler(this.MI_MESSAGES_SCANDEVICE_Click);
+			this.MI_TOOLS_SCANDEVICES.Click += new System.EventHandler(this.MI_TOOLS_SCANDEVICES_Click);
 			// 
 			// MI_TOOLS_CONFIGURATION
 			// 
@@ -668,7 +668,7 @@ public class DeviceVersionInfo
 				MI_TOOLS_CONFIGURATION_Click(sender, e);
 			}
 			else if (this.ToolBar1.Buttons.IndexOf(e.Button) == this.ToolBar1.Buttons.IndexOf(ScanDeviceBtn)) {
-				MI_MESSAGES_SCANDEVICE_Click(sender, e);
+				MI_TOOLS_SCANDEVICES_Click(sender, e);
 			}
 		}
 
@@ -699,8 +699,8 @@ public class DeviceVersionInfo
 		private void ScanDeviceLoad(object sender, System.EventArgs e) {
 			// The scan takes significant time, so it runs off the UI thread. Every UI change it
 			// makes goes through BeginInvoke.
-			Thread scanDeviceTimerThread_ = new Thread( new ThreadStart( DoScanDevice ) );
-			scanDeviceTimerThread_.Start();
+			Thread scanDeviceThread = new Thread( new ThreadStart( DoScanDevice ) );
+			scanDeviceThread.Start();
 		}
 
 		private void DoScanDevice() {
@@ -787,7 +787,7 @@ public class DeviceVersionInfo
 			this.OnDeviceSelectedHandler(TitleToZPort(((MenuItem)sender).Text));
 		}
 
-		private void MI_MESSAGES_SCANDEVICE_Click(object sender, System.EventArgs e) {
+		private void MI_TOOLS_SCANDEVICES_Click(object sender, System.EventArgs e) {
 			ScanDeviceLoad(sender, e);
 		}
 
@@ -854,10 +854,10 @@ public class DeviceVersionInfo
 
 		private void MI_TOOLS_CONFIGURATION_Click(object sender, System.EventArgs e)
 		{
-			DeviceVersionInfo[] zportstr = new DeviceVersionInfo[this.zPortLibCtlr.ZPortList.Length];
+			DeviceVersionInfo[] devVersions = new DeviceVersionInfo[this.zPortLibCtlr.ZPortList.Length];
 			for(int index = 0; index < this.zPortLibCtlr.ZPortList.Length; index++)
-				zportstr[index] = new DeviceVersionInfo(zPortLibCtlr.ZPortList[index].Name, zPortLibCtlr.ZPortList[index].SpiVersion);
-			formDevCfg.SetDevList(zportstr, activeConn);
+				devVersions[index] = new DeviceVersionInfo(zPortLibCtlr.ZPortList[index].Name, zPortLibCtlr.ZPortList[index].SpiVersion);
+			formDevCfg.SetDevList(devVersions, activeConn);
 			formDevCfg.ShowDialog();
 		}
 

@@ -685,20 +685,20 @@ namespace EVTARIX.ZTool
 
 		private void menuItemLoad_Click(object sender, EventArgs e)
 		{
-			OpenFileDialog openFileLib = new OpenFileDialog();
+			OpenFileDialog openFileDialog = new OpenFileDialog();
 
-			openFileLib.Title = "Load Script";
+			openFileDialog.Title = "Load Script";
 			// FilterIndex is 1-based, so *.zjs is the default filter.
-			openFileLib.Filter = "Exe files (*.zjs)|*.zjs|All files (*.*)|*.*";
-			openFileLib.FilterIndex = 1;
-			openFileLib.RestoreDirectory = true;
+			openFileDialog.Filter = "Exe files (*.zjs)|*.zjs|All files (*.*)|*.*";
+			openFileDialog.FilterIndex = 1;
+			openFileDialog.RestoreDirectory = true;
 
-			DialogResult result = openFileLib.ShowDialog();
+			DialogResult result = openFileDialog.ShowDialog();
 			if (result == DialogResult.OK)
 			{
                 // The script is added under its short file name, with the full path also passed
                 // in.
-                scriptListManager.AddFile(scriptListManager.Nodes, openFileLib.SafeFileName, openFileLib.FileName);
+                scriptListManager.AddFile(scriptListManager.Nodes, openFileDialog.SafeFileName, openFileDialog.FileName);
 			}
 
 		}

@@ -1100,21 +1100,21 @@ namespace EVTARIX.ZTool
 			XmlDocument doc = new XmlDocument();
 			doc.Load(FormSettings.GLOBAL_XML_NAME);
 			XmlNode root		= doc.DocumentElement;
-			XmlElement decVal	= doc.CreateElement("Channel");	
+			XmlElement channelElement	= doc.CreateElement("Channel");	
 			// Channel 0 and Timeout 10 are fixed values written every time, not user settings.
-			decVal.InnerText = "0";
+			channelElement.InnerText = "0";
 
-			XmlElement decVal2	= doc.CreateElement("Timeout");	
-			decVal2.InnerText = "10";
+			XmlElement timeoutElement	= doc.CreateElement("Timeout");	
+			timeoutElement.InnerText = "10";
 
 			//
 			// give global config the channel and timeout
 			//
-            root.AppendChild(decVal);
-            root.AppendChild(decVal2);
+            root.AppendChild(channelElement);
+            root.AppendChild(timeoutElement);
 	
 			// create the device list element
-			XmlElement decValDL	= doc.CreateElement("DeviceList");	
+			XmlElement deviceListElement	= doc.CreateElement("DeviceList");	
 
 			//
 			// Add com devs
@@ -1125,7 +1125,7 @@ namespace EVTARIX.ZTool
                 {
                     // add device under global device list
                     //
-                    XmlElement dispSer = doc.CreateElement("Device");
+                    XmlElement deviceElement = doc.CreateElement("Device");
 
                     // create child elements
                     XmlElement IDElement			= doc.CreateElement("ID");
@@ -1139,12 +1139,12 @@ namespace EVTARIX.ZTool
                     DeviceTypeElement.InnerText	= "NONE";
 
                     // append the child elements to the parent element
-                    dispSer.AppendChild(IDElement);
-                    dispSer.AppendChild(ConnectionElement);
-                    dispSer.AppendChild(DeviceTypeElement);
+                    deviceElement.AppendChild(IDElement);
+                    deviceElement.AppendChild(ConnectionElement);
+                    deviceElement.AppendChild(DeviceTypeElement);
 
-                    // append dispSer to the decValDL
-                    decValDL.AppendChild(dispSer);
+                    // append deviceElement to the deviceListElement
+                    deviceListElement.AppendChild(deviceElement);
                 }
             }
 
@@ -1157,7 +1157,7 @@ namespace EVTARIX.ZTool
                 {
                     // add device under global device list
                     //
-                    XmlElement dispSer = doc.CreateElement("Device");
+                    XmlElement deviceElement = doc.CreateElement("Device");
 
                     // create child elements
                     XmlElement IDElement			= doc.CreateElement("ID");
@@ -1171,17 +1171,17 @@ namespace EVTARIX.ZTool
                     DeviceTypeElement.InnerText	= "NONE";
 
                     // append the child elements to the parent element
-                    dispSer.AppendChild(IDElement);
-                    dispSer.AppendChild(ConnectionElement);
-                    dispSer.AppendChild(DeviceTypeElement);
+                    deviceElement.AppendChild(IDElement);
+                    deviceElement.AppendChild(ConnectionElement);
+                    deviceElement.AppendChild(DeviceTypeElement);
 
-                    // append dispSer to the decValDL
-                    decValDL.AppendChild(dispSer);
+                    // append deviceElement to the deviceListElement
+                    deviceListElement.AppendChild(deviceElement);
                 }
             }
 
 			// append the newly created device list to Global Config ilst
-            root.AppendChild(decValDL);
+            root.AppendChild(deviceListElement);
 
 			// save the new nodes to the file
 			doc.Save(FormSettings.GLOBAL_XML_NAME);

@@ -358,9 +358,9 @@ namespace EVTARIX.ZTool
             msgTreeList.Add(devName, root);
         }
 
-        private void AddSubTree(TreeNode parent, TreeNode child, EVTARIX.ZPI1.SYS_PING_RESPONSE.CAPABILITIES status, EVTARIX.ZPI1.SYS_PING_RESPONSE.CAPABILITIES bitFiled)
+        private void AddSubTree(TreeNode parent, TreeNode child, EVTARIX.ZPI1.SYS_PING_RESPONSE.CAPABILITIES status, EVTARIX.ZPI1.SYS_PING_RESPONSE.CAPABILITIES bitField)
         {
-            if ((status & bitFiled) == bitFiled)
+            if ((status & bitField) == bitField)
             {
                 parent.Nodes.Add(child);
                 child.ImageIndex = 2;
@@ -368,9 +368,9 @@ namespace EVTARIX.ZTool
             }
         }
 
-        private void AddSubTree(TreeNode parent, TreeNode child, EVTARIX.ZPI2.SYS_PING_RESPONSE.CAPABILITIES status, EVTARIX.ZPI2.SYS_PING_RESPONSE.CAPABILITIES bitFiled)
+        private void AddSubTree(TreeNode parent, TreeNode child, EVTARIX.ZPI2.SYS_PING_RESPONSE.CAPABILITIES status, EVTARIX.ZPI2.SYS_PING_RESPONSE.CAPABILITIES bitField)
         {
-            if ((status & bitFiled) == bitFiled)
+            if ((status & bitField) == bitField)
             {
                 parent.Nodes.Add(child);
                 child.ImageIndex = 2;
@@ -415,13 +415,13 @@ namespace EVTARIX.ZTool
             {
                 XmlElement member = docCfg.CreateElement(XML_TAG_MEMBER_NAME);
 
-                XmlElement name_ = docCfg.CreateElement(XML_TAG_NAME_NAME);
-                name_.InnerText = paramName;
-                XmlElement config = docCfg.CreateElement(XML_TAG_MODE_NAME);
-                config.InnerText = mode;
+                XmlElement nameElement = docCfg.CreateElement(XML_TAG_NAME_NAME);
+                nameElement.InnerText = paramName;
+                XmlElement modeElement = docCfg.CreateElement(XML_TAG_MODE_NAME);
+                modeElement.InnerText = mode;
 
-                member.AppendChild(name_);
-                member.AppendChild(config);
+                member.AppendChild(nameElement);
+                member.AppendChild(modeElement);
                 // The list from GetElementsByTagName is live, so nlConfig includes the new member
                 // and later updates find it instead of adding a duplicate.
                 docCfg.DocumentElement.AppendChild(member);

@@ -335,9 +335,9 @@ namespace EVTARIX.ZTool
         {
           //  Create folder node and add to directory
           //
-          TreeNode file = new TreeNode(strPaths[i]);
-          file.ImageIndex = 2;
-          file.SelectedImageIndex = 2;
+          TreeNode subFolderNode = new TreeNode(strPaths[i]);
+          subFolderNode.ImageIndex = 2;
+          subFolderNode.SelectedImageIndex = 2;
 
           //  Add files found in this directory
           //
@@ -346,7 +346,7 @@ namespace EVTARIX.ZTool
           {
             found = true;
             for (int j = 0; j < aFiles.Length; j++)
-              AddFile(file.Nodes, aFiles[j].Name, aFiles[j].FullName);
+              AddFile(subFolderNode.Nodes, aFiles[j].Name, aFiles[j].FullName);
           }
 
           //  Find any folders in this directory
@@ -360,13 +360,13 @@ namespace EVTARIX.ZTool
 
             //  Look for folders in the folder
             //
-            if (FindScripts(file, newPaths, p_strExt))
+            if (FindScripts(subFolderNode, newPaths, p_strExt))
               found = true;
           }
 
           //  Add it to the drive folders
           //
-          folderNode.Nodes.Add(file);
+          folderNode.Nodes.Add(subFolderNode);
         }
       }
 
