@@ -5,7 +5,7 @@ using EVTARIX.Toolbox;
 namespace EVTARIX.ZTool
 {
     /// <summary>
-    /// Summary for Form_DataEditor.
+    /// Summary for FormDataEditor.
     /// </summary>
     public class FormDataEditor : Form
     {

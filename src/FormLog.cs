@@ -293,17 +293,15 @@ namespace EVTARIX.ZTool {
                     // Image 0 is the enabled icon and image 1 the disabled icon in FormLogImages.
                     this.OnOffBtn.ImageIndex = 0;
                     this.OnOffBtn.Text = "Log Enabled";
-                    // Index 0 is "Log Enabled" and index 1 is "Log Disabled" in SettingsMenu, so
-                    // reordering that menu breaks these checks.
-                    this.OnOffBtn.DropDownMenu.MenuItems[0].Checked = true;
-                    this.OnOffBtn.DropDownMenu.MenuItems[1].Checked = false;
+                    this.MI_LOG_ENABLED.Checked = true;
+                    this.MI_LOG_DISABLED.Checked = false;
 
                 }
                 else {
                     this.OnOffBtn.ImageIndex = 1;
                     this.OnOffBtn.Text = "Log Disabled";
-                    this.OnOffBtn.DropDownMenu.MenuItems[0].Checked = false;
-                    this.OnOffBtn.DropDownMenu.MenuItems[1].Checked = true;
+                    this.MI_LOG_ENABLED.Checked = false;
+                    this.MI_LOG_DISABLED.Checked = true;
 
                 }
             }

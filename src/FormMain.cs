@@ -144,7 +144,7 @@ public class DeviceVersionInfo
 			zportColl = new System.Collections.Specialized.ListDictionary();
 			// Set before the checks below, because their message boxes use mainWin as the owner.
 			SharedObjects.mainWin = this;
-			SharedObjects.programName = "ZTool";
+			SharedObjects.programName = SharedAppObjs.ProgramNameStr;
 
       string msgString;
       if(sharedObjects.IsMonoRunning() == true)

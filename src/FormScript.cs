@@ -105,7 +105,7 @@ namespace EVTARIX.ZTool
 			scriptListManager.OnScriptSelectedHandler += new ScriptListManager.ScriptSelectedEventHandler(DisplayScript);
 
 			// Ready.
-			StatusBar1.Panels[1].Text = "Ready";
+			StatusBarPanelState.Text = "Ready";
 		}
 
 
@@ -439,7 +439,7 @@ namespace EVTARIX.ZTool
 		public void ScriptThread()
 		{
 			// Run Z-Script.
-			TI.ZScript.ZScript.TEST_RESULT bRunStatus = zScript.Run(StatusBar1.Panels[0].Text, LOCAL_FILE_NAME, false, false);
+			TI.ZScript.ZScript.TEST_RESULT bRunStatus = zScript.Run(StatusBarPanelFile.Text, LOCAL_FILE_NAME, false, false);
 
 			// Display result.
 			UpdateScreen(bRunStatus);
@@ -485,7 +485,7 @@ namespace EVTARIX.ZTool
 			}
 
 			// ScriptThread reads this panel as the script to run.
-			this.StatusBar1.Panels[0].Text = scriptName;
+			this.StatusBarPanelFile.Text = scriptName;
 
 		}
 
