@@ -433,18 +433,15 @@ namespace EVTARIX.ZTool
 
 					// Did the array change?
 					bool changed = false;
-					if (this != null)
+					int index = 0;
+					// Walks dataNew by index into paramIn; if dataNew is longer than paramIn,
+					// the index error falls to the catch and the change is not saved.
+					foreach (byte val in dataEditor.dataNew)
 					{
-						int index = 0;
-						// Walks dataNew by index into paramIn; if dataNew is longer than paramIn,
-						// the index error falls to the catch and the change is not saved.
-						foreach (byte val in dataEditor.dataNew)
+						if (val != paramIn[index++])
 						{
-							if (val != paramIn[index++])
-							{
-								changed = true;
-								break;
-							}
+							changed = true;
+							break;
 						}
 					}
 

@@ -59,9 +59,8 @@ namespace EVTARIX.ZTool
         /*----------------------------------------------------------------------------*/
         public bool LoadData(byte[] data)
         {
-            // Despite its name, true means the data was loaded. Every failure shows a message and
-            // returns false.
-            bool error = true;
+            // Every failure shows a message and returns false.
+            bool loaded = true;
 
             try
             {
@@ -71,16 +70,16 @@ namespace EVTARIX.ZTool
                     string msg = "No Data Was Passed To The Form Data Editor" + Environment.NewLine +
                                  "Check If The Data Length Is Set To Zero" + Environment.NewLine;
                     msgBox.UserMsgBox(SharedObjects.mainWin, MsgBox.MsgTypes.Error, msg, moduleName);
-                    error = false;
-                    return error;
+                    loaded = false;
+                    return loaded;
                 }
                 else if (data.Length == 0)
                 {
                     string msg = "Cannot Edit Data" + Environment.NewLine +
                                  "The Data Length Is Set To Zero" + Environment.NewLine;
                     msgBox.UserMsgBox(SharedObjects.mainWin, MsgBox.MsgTypes.Error, msg, moduleName);
-                    error = false;
-                    return error;
+                    loaded = false;
+                    return loaded;
                 }
 
                 // Allocate The Array
@@ -113,10 +112,10 @@ namespace EVTARIX.ZTool
                 string msg = "Error In Form Data Editor - Load Data" + Environment.NewLine +
                              ex.Message + Environment.NewLine;
                 msgBox.UserMsgBox(SharedObjects.mainWin, MsgBox.MsgTypes.Error, msg, moduleName);
-                error = false;
+                loaded = false;
             }
 
-            return error;
+            return loaded;
         }
 
         /*----------------------------------------------------------------------------*/

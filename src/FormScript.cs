@@ -69,7 +69,7 @@ namespace EVTARIX.ZTool
 
 
 		// Delegates for thread-safe GUI updates.
-        private delegate void UpdateScreen_Delegate(TI.ZScript.ZScript.TEST_RESULT bRet);
+        private delegate void UpdateScreen_Delegate(TI.ZScript.ZScript.TEST_RESULT result);
 		private delegate void RunScript_Delegate();
 		private delegate void UpdateSettings_Delegate(string[] folders, string editor);
 		private delegate void DisplayScript_Delegate(string scriptName);
@@ -439,31 +439,31 @@ namespace EVTARIX.ZTool
 		public void ScriptThread()
 		{
 			// Run Z-Script.
-			TI.ZScript.ZScript.TEST_RESULT bRunStatus = zScript.Run(StatusBarPanelFile.Text, LOCAL_FILE_NAME, false, false);
+			TI.ZScript.ZScript.TEST_RESULT runResult = zScript.Run(StatusBarPanelFile.Text, LOCAL_FILE_NAME, false, false);
 
 			// Display result.
-			UpdateScreen(bRunStatus);
+			UpdateScreen(runResult);
 		}
 
 		/// <summary>
 		/// Called from the worker thread when a run ends. BeginInvoke queues the work on the UI
 		/// thread, so the worker does not wait for the screen update.
 		/// </summary>
-		private void UpdateScreen(TI.ZScript.ZScript.TEST_RESULT bRet)
+		private void UpdateScreen(TI.ZScript.ZScript.TEST_RESULT result)
 		{
 			if (this.InvokeRequired)
 			{
 				UpdateScreen_Delegate d = new UpdateScreen_Delegate(UpdateScreen);
-				this.BeginInvoke(d, new object[]{bRet});
+				this.BeginInvoke(d, new object[]{result});
 				return;
 			}
 
-			if (bRet != TI.ZScript.ZScript.TEST_RESULT.ZSCRIPT_SUCCESS)
+			if (result != TI.ZScript.ZScript.TEST_RESULT.ZSCRIPT_SUCCESS)
 			{
 				DebugTB.SelectionColor = Color.Red;
 				// A failure prints the engine's error text, then the result name with underscores
 				// turned into spaces. A value named A_B shows as "*** A B ***".
-				this.DebugTB.AppendText("\n" + zScript.ErrorMessage + "\n*** " + bRet.ToString().Replace("_", " ") + " ***\n\n");
+				this.DebugTB.AppendText("\n" + zScript.ErrorMessage + "\n*** " + result.ToString().Replace("_", " ") + " ***\n\n");
 			}
 			else
 			{
