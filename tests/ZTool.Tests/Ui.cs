@@ -18,6 +18,9 @@ namespace ZTool.Tests
     {
         private static readonly List<string> messages = new List<string>();
         private static readonly Queue<Func<Form, bool>> handlers = new Queue<Func<Form, bool>>();
+        // Windows already answered and not yet hidden: the watcher may post one twice while the UI
+        // thread is busy, and a second answer would go to the next handler's window.
+        private static readonly HashSet<Form> answered = new HashSet<Form>();
         public static readonly string Folder = Path.GetDirectoryName(typeof(Ui).Assembly.Location);
 
         static Ui()
@@ -230,23 +233,47 @@ namespace ZTool.Tests
 
         private static void Handle(Form f, bool stale)
         {
-            // A window closed by an earlier call is hidden by now.
             if (!f.Visible || f.IsDisposed)
                 return;
+            if (answered.Contains(f))
+            {
+                if (stale)
+                    f.DialogResult = DialogResult.Cancel;
+                return;
+            }
             if (f.GetType().Name == "MessageBoxForm")
             {
                 lock (messages)
                     messages.Add(f.Text + ": " + Field(f, "msgbox_text"));
                 f.DialogResult = DialogResult.OK;
+                Answered(f);
                 return;
             }
             lock (handlers)
             {
                 if (handlers.Count > 0 && handlers.Peek()(f))
+                {
                     handlers.Dequeue();
+                    Answered(f);
+                }
                 else if (stale)
                     f.DialogResult = DialogResult.Cancel;
             }
+        }
+
+        private static void Answered(Form f)
+        {
+            EventHandler hidden = null;
+            hidden = (s, e) =>
+            {
+                if (!f.Visible)
+                {
+                    answered.Remove(f);
+                    f.VisibleChanged -= hidden;
+                }
+            };
+            answered.Add(f);
+            f.VisibleChanged += hidden;
         }
     }
 }
